@@ -100,23 +100,23 @@ namespace UltraCompareVSExtension.Source
         {
             var retVal = "-isi ";
 
-            if (RegistryHelper.Ignore_Blank_Lines_Setting)
+            if (RegistryHelper.get_Ignore_Blank_Lines_Setting())
             {
                 retVal = retVal + "-B";
             }
-            if (RegistryHelper.Ignore_spaces_Setting)
+            if (RegistryHelper.get_Ignore_spaces_Setting())
             {
                 retVal = retVal + " -bs";
             }
-            if (RegistryHelper.Ignore_Tabs_Setting)
+            if (RegistryHelper.get_Ignore_Tabs_Setting())
             {
                 retVal = retVal + " -bt";
             }
-            if (RegistryHelper.Ignore_Line_Terminator_Setting)
+            if (RegistryHelper.get_Ignore_Line_Terminator_Setting())
             {
                 retVal = retVal + " -lt";
             }
-            if (RegistryHelper.Ignore_Case_Setting)
+            if (RegistryHelper.get_Ignore_Case_Setting())
             {
                 retVal = retVal + " -i";
             }

@@ -105,7 +105,7 @@ namespace UltraCompareVSExtension.Commands.SolutionExplorerMenu
         {
             var cliString = CommandLineGenerator.CompareSelectedFilesCommand();
 
-            string uc_exePath = RegistryHelper.Get_UC_Installation_Path();
+            string uc_exePath = RegistryHelper.get_UC_Installation_Path();
 
             if (!uc_exePath.Contains("uc.exe"))
             {
