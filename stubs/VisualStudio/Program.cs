@@ -4,7 +4,6 @@ namespace DevEnv
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.Design;
-    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
@@ -27,24 +26,23 @@ namespace DevEnv
         [STAThread]
         public static int Main(string[] args)
         {
+            if (args.Length % 2 != 1)
+            {
+                return Usage();
+            }
+
             string openDocument = null;
             string click = null;
             var selectedFiles = new List<string>();
-            for (int i = 1; i < args.Length - 1; i += 2)
+            for (int i = 1; i < args.Length; i += 2)
             {
                 switch (args[i])
                 {
                     case "--open": openDocument = Path.GetFullPath(args[i + 1]); break;
                     case "--select": selectedFiles.Add(Path.GetFullPath(args[i + 1])); break;
                     case "--click": click = args[i + 1]; break;
-                    default: args = new string[0]; break;
+                    default: return Usage();
                 }
-            }
-
-            if (args.Length % 2 != 1)
-            {
-                Console.Error.WriteLine("Usage: devenv SOLUTION_FOLDER [--open FILE] [--select FILE]... [--click COMMAND_ID]");
-                return 2;
             }
 
             ThreadHelper.JoinableTaskContext = new JoinableTaskContext();
@@ -82,6 +80,12 @@ namespace DevEnv
             Console.WriteLine("Clicking {0}", click);
             clicked.Invoke();
             return 0;
+        }
+
+        private static int Usage()
+        {
+            Console.Error.WriteLine("Usage: devenv SOLUTION_FOLDER [--open FILE] [--select FILE]... [--click COMMAND_ID]");
+            return 2;
         }
     }
 }
