@@ -96,10 +96,7 @@ namespace UltraCompareVSExtension.Commands
         {
             ThreadHelper.ThrowIfNotOnUIThread("Execute");
 
-            Type OptionsPageType = typeof(UCOptionsPage);
-
-            Package pkg = (Package)OpenCompareSettingsCommand.Instance.package;
-            pkg.ShowOptionPage(OptionsPageType);
+            this.package.ShowOptionPage(typeof(UCOptionsPage));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace UltraCompareVSExtension.Utilities
                            string.Empty;
             }
 
-            return string.IsNullOrEmpty(ueString) ? string.Empty : ueString;
+            return ueString;
         }
 
         public static string GetUCInstallPath()
@@ -44,7 +44,7 @@ namespace UltraCompareVSExtension.Utilities
                               string.Empty;
             }
 
-            return string.IsNullOrEmpty(strUCString) ? string.Empty : strUCString;
+            return strUCString;
         }
         internal static bool get_Ignore_Blank_Lines_Setting()
         {

@@ -61,7 +61,7 @@ namespace UltraCompareVSExtension.Commands.SolutionExplorerMenu
                 return;
             }
 
-            ocmd.Enabled = (GenericUtils.IsSolutionGitControlled() && GenericUtils.GetSelectedFilesCount() == 1) ? true : false;
+            ocmd.Enabled = GenericUtils.IsSolutionGitControlled() && GenericUtils.GetSelectedFilesCount() == 1;
         }
 
         /// <summary>
