@@ -5,6 +5,7 @@ namespace UltraCompareVSExtension
     using System.Threading;
     using System.Threading.Tasks;
     using Microsoft.VisualStudio.Shell;
+    using Microsoft.VisualStudio.Shell.Interop;
     using UltraCompareVSExtension.Commands;
     using UltraCompareVSExtension.Commands.SolutionExplorerMenu;
     using UltraCompareVSExtension.Dialogs;
@@ -29,8 +30,8 @@ namespace UltraCompareVSExtension
     /// </remarks>
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
     [Guid(UltraCompareVSExtensionPackage.PackageGuidString)]
-    [ProvideAutoLoad("{ADFC4E64-0397-11D1-9F4E-00A0C911004F}", PackageAutoLoadFlags.BackgroundLoad)]
-    [ProvideAutoLoad("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}", PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideAutoLoad(UIContextGuids80.NoSolution, PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideAutoLoad(UIContextGuids80.SolutionExists, PackageAutoLoadFlags.BackgroundLoad)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
 
     // Register the options page

@@ -1,5 +1,6 @@
 using EnvDTE;
 using EnvDTE80;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using System;
@@ -44,7 +45,7 @@ namespace UltraCompareVSExtension.Source
             {
                 return string.Empty;
             }
-            if (solService.GetSolutionInfo(out string buildDir, out string solPath, out string options) != 0)
+            if (solService.GetSolutionInfo(out string buildDir, out string solPath, out string options) != VSConstants.S_OK)
             {
                 return string.Empty;
             }

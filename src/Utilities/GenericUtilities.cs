@@ -1,6 +1,7 @@
 namespace UltraCompareVSExtension.Utilities
 {
     using System.IO;
+    using Microsoft.VisualStudio;
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
 
@@ -26,7 +27,7 @@ namespace UltraCompareVSExtension.Utilities
             }
 
             var error = solution.GetSolutionInfo(out string solutionDirectory, out string _, out string _);
-            if (error != 0)
+            if (error != VSConstants.S_OK)
             {
                 return false;
             }

@@ -335,3 +335,17 @@ namespace Microsoft.VisualStudio.Shell
         }
     }
 }
+
+namespace Microsoft.VisualStudio
+{
+    /// <summary>
+    /// Values that the IDE's interfaces return.
+    /// </summary>
+    public static class VSConstants
+    {
+        /// <summary>
+        /// The call succeeded.
+        /// </summary>
+        public const int S_OK = 0;
+    }
+}
