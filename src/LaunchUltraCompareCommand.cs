@@ -108,13 +108,13 @@ namespace UltraCompareVSExtension
 
             if (string.IsNullOrEmpty(strUCPath))
             {
-                string messagetmp = string.Format(CultureInfo.CurrentCulture, "UltraCompare is Not Installed on this System", this.GetType().FullName);
-                string titletmp = "!! Warning !!";
+                string message = string.Format(CultureInfo.CurrentCulture, "UltraCompare is Not Installed on this System", this.GetType().FullName);
+                string title = "!! Warning !!";
 
                 VsShellUtilities.ShowMessageBox(
                     this.package,
-                    messagetmp,
-                    titletmp,
+                    message,
+                    title,
                     OLEMSGICON.OLEMSGICON_WARNING,
                     OLEMSGBUTTON.OLEMSGBUTTON_OK,
                     OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST);

@@ -45,12 +45,12 @@ namespace UltraCompareVSExtension.Source
             {
                 return string.Empty;
             }
-            if (solService.GetSolutionInfo(out string buildDir, out string solPath, out string options) != VSConstants.S_OK)
+            if (solService.GetSolutionInfo(out string solutionDirectory, out string solPath, out string options) != VSConstants.S_OK)
             {
                 return string.Empty;
             }
 
-            return FindGitDirectory(buildDir);
+            return FindGitDirectory(solutionDirectory);
         }
 
         /// <summary>

@@ -142,11 +142,11 @@ namespace UltraCompareVSExtension.Utilities
             SetRegistryKey("UCPath", text);
         }
 
-        private static void SetRegistryKey(string v, string text)
+        private static void SetRegistryKey(string keyName, string text)
         {
             using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\JALNETIX Computer Solutions\UltraCompare Pro\Visual Studio Extension"))
             {
-                rk.SetValue(v, text);
+                rk.SetValue(keyName, text);
                 rk.Close();
             }
         }
